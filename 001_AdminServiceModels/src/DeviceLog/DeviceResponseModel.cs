@@ -1,0 +1,10 @@
+using System;
+
+namespace AdminService.Models.DeviceLog
+{
+    public class DeviceResponseModel
+    {
+        public string DeviceId { get; set; }
+        public DateTime LastSyncTime { get; set; }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using System.Data.SQLite;
+
+namespace CalroRel.DatabaseFactory
+{
+    public class SQLiteDatabaseFactory
+    {
+        public static void RunScript(string script, string fileName, bool inTransaction = false)
+        {
+            SQLiteConnection.CreateFile(fileName);
+            using (SQLiteConnection conn = new SQLiteConnection(string.Format("Data source={0}", fileName)))
+            {
+                conn.Open();
+                SQLiteTransaction sqliteTransaction = null;
+
+                try
+                {
+                    if (inTransaction)
+                        sqliteTransaction = conn.BeginTransaction();
+
+                    string[] commands = script.Split(new[] { "\r\nGO\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+
+                    foreach (var command in commands)
+                    {
+                        string commandText = command;
+
+                        if (!string.IsNullOrEmpty(commandText))
+                        {
+                            SQLiteCommand cmd = new SQLiteCommand(commandText, conn, sqliteTransaction);
+
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+
+                    if (inTransaction)
+                        sqliteTransaction.Commit();
+                }
+                catch (Exception exception)
+                {
+                    if (inTransaction)
+                        sqliteTransaction.Rollback();
+
+                    throw exception;
+                }
+            }
+        }
+    }
+}
