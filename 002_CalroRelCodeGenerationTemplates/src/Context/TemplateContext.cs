@@ -1,0 +1,6 @@
+namespace CalroRel.CodeGeneration.Context
+{
+    public class TemplateContext
+    {
+    }
+}
