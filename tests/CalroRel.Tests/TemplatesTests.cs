@@ -192,16 +192,45 @@ namespace CalroRel.Tests
         [Theory]
         [InlineData("DatabaseAdmin")]
         [InlineData("CRUD")]
-        public void UpdateLeavesNtextFieldsOutOfTheChangeComparison(string template)
+        public void UpdateSeesChangesToAndFromNullAndOfNtextFields(string template)
         {
             Dictionary<string, string> written = ParseProcedures(Generate(template, NewConfig()));
 
-            string client = written["[Catalog].[Client_adm_update]"];
-            Assert.Contains("[Description] <> @Description", client);
-            Assert.DoesNotContain("[Note] <>", client);
+            Assert.Contains("CAST([Note] AS NVARCHAR(MAX)) <> CAST(@Note AS NVARCHAR(MAX))", written["[Catalog].[Client_adm_update]"]);
             string goods = written["[Document].[Order_Goods_adm_update]"];
-            Assert.Contains("[Amount] <> @Amount", goods);
-            Assert.DoesNotContain("[Comment] <>", goods);
+            Assert.Contains("[Amount] <> @Amount OR ([Amount] IS NULL AND NOT @Amount IS NULL) OR (NOT [Amount] IS NULL AND @Amount IS NULL)", goods);
+            Assert.Contains("CAST([Comment] AS NVARCHAR(MAX)) <> CAST(@Comment AS NVARCHAR(MAX))", goods);
+            Assert.Contains("T.[Amount] <> D.[Amount] OR (T.[Amount] IS NULL AND NOT D.[Amount] IS NULL) OR (NOT T.[Amount] IS NULL AND D.[Amount] IS NULL)",
+                written["[Document].[Order_Goods_adm_update_batch_all]"]);
+        }
+
+        [Theory]
+        [InlineData("DatabaseAdmin")]
+        [InlineData("CRUD")]
+        public void UpdateAndDeleteFindSectionRowWhoseKeyIsNull(string template)
+        {
+            Dictionary<string, string> written = ParseProcedures(Generate(template, NewConfig()));
+
+            string key = "([Sku] = @Sku OR ([Sku] IS NULL AND @Sku IS NULL))";
+            string[] parts = written["[Document].[Order_Goods_adm_update]"].Split(new[] { "UPDATE" }, StringSplitOptions.None);
+            Assert.Contains(key, parts[0]);
+            Assert.Contains(key, parts[1]);
+            Assert.Contains(key, written["[Document].[Order_Goods_adm_delete]"]);
+        }
+
+        [Theory]
+        [InlineData("SyncPatch", "AS\r\nSELECT")]
+        [InlineData("SyncPatch2", "\r\nELSE\r\n")]
+        public void SelectChangesTakesDeletedSectionRowKeyFromTracking(string template, string incremental)
+        {
+            Config config = NewConfig();
+            TabularSection goods = config.Entities[1].TabularSections[0];
+            goods.KeyField = goods.Fields[0].Name = "LineId";
+
+            string text = ParseProcedures(Generate(template, config))["[Document].[Order_Goods_selectchanges]"];
+
+            string select = text.Substring(text.IndexOf("SELECT", text.IndexOf(incremental)));
+            Assert.StartsWith("SELECT\r\n[side].[LineId],", select);
         }
     }
 }

@@ -108,22 +108,20 @@ namespace CalroRel.CodeGeneration.Templates.Database
 				this.Write(" AND\r\n\t( 1=0");
 				foreach (Field field in entity.FieldsExceptKey)
 				{
-					if (!field.SqlTypeShort.Equals("NTEXT"))
-					{
-						this.Write(" OR [");
-						this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-						this.Write("] <> @");
-						this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-						this.Write(" OR ([");
-						this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-						this.Write("] IS NULL AND NOT @");
-						this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-						this.Write(" IS NULL) OR (NOT [");
-						this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-						this.Write("] IS NULL AND @");
-						this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-						this.Write(" IS NULL) ");
-					}
+					bool ntext = field.SqlTypeShort.Equals("NTEXT");
+					this.Write(ntext ? " OR CAST([" : " OR [");
+					this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+					this.Write(ntext ? "] AS NVARCHAR(MAX)) <> CAST(@" : "] <> @");
+					this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+					this.Write(ntext ? " AS NVARCHAR(MAX)) OR ([" : " OR ([");
+					this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+					this.Write("] IS NULL AND NOT @");
+					this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+					this.Write(" IS NULL) OR (NOT [");
+					this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+					this.Write("] IS NULL AND @");
+					this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+					this.Write(" IS NULL) ");
 				}
 				this.Write(" )\r\n\tDELETE FROM [admin].[DeletedObjects] WHERE [Id] = @");
 				this.Write(this.ToStringHelper.ToStringWithCulture(entity.KeyField));
@@ -421,21 +419,33 @@ namespace CalroRel.CodeGeneration.Templates.Database
 						this.Write("\tWHERE [Ref] = @Ref");
 						foreach (Field field in section.TabularSectionKeys)
 						{
-							this.Write(" AND [");
+							this.Write(" AND ([");
 							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
 							this.Write("] = @");
 							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(" OR ([");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL AND @");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(" IS NULL))");
 						}
 						this.Write(" AND \r\n\t( 1=0");
 						foreach (Field field in section.TabularFieldsExceptKeys)
 						{
-							if (!field.SqlTypeShort.Equals("NTEXT"))
-							{
-								this.Write(" OR [");
-								this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-								this.Write("] <> @");
-								this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-							}
+							bool ntext = field.SqlTypeShort.Equals("NTEXT");
+							this.Write(ntext ? " OR CAST([" : " OR [");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(ntext ? "] AS NVARCHAR(MAX)) <> CAST(@" : "] <> @");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(ntext ? " AS NVARCHAR(MAX)) OR ([" : " OR ([");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL AND NOT @");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(" IS NULL) OR (NOT [");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL AND @");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(" IS NULL) ");
 						}
 						this.Write(" )\r\n\tELSE\r\n\tINSERT INTO [");
 						this.Write(this.ToStringHelper.ToStringWithCulture(entity.Schema));
@@ -512,14 +522,20 @@ namespace CalroRel.CodeGeneration.Templates.Database
 						this.Write("\tWHERE T.Ref = @Ref AND\r\n\t( 1=0");
 						foreach (Field field in section.TabularFieldsExceptRefAndKey)
 						{
-							if (!field.SqlTypeShort.Equals("NTEXT"))
-							{
-								this.Write(" OR T.[");
-								this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-								this.Write("] <> D.[");
-								this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
-								this.Write("]");
-							}
+							bool ntext = field.SqlTypeShort.Equals("NTEXT");
+							this.Write(ntext ? " OR CAST(T.[" : " OR T.[");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(ntext ? "] AS NVARCHAR(MAX)) <> CAST(D.[" : "] <> D.[");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(ntext ? "] AS NVARCHAR(MAX)) OR (T.[" : "] OR (T.[");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL AND NOT D.[");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL) OR (NOT T.[");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL AND D.[");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL)");
 						}
 						this.Write(" )\r\n\r\n\tINSERT INTO [");
 						this.Write(this.ToStringHelper.ToStringWithCulture(entity.Schema));
@@ -618,10 +634,15 @@ namespace CalroRel.CodeGeneration.Templates.Database
 						this.Write("]\r\n\tWHERE [Ref] = @Ref");
 						foreach (Field field in section.TabularSectionKeys)
 						{
-							this.Write(" AND [");
+							this.Write(" AND ([");
 							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
 							this.Write("] = @");
 							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(" OR ([");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write("] IS NULL AND @");
+							this.Write(this.ToStringHelper.ToStringWithCulture(field.Name));
+							this.Write(" IS NULL))");
 						}
 						this.Write("\t\r\nGO\r\n\r\n");
 					}

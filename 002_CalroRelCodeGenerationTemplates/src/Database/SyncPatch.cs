@@ -147,7 +147,7 @@ foreach (Parameter f in y.SyncFilterParameters)
 foreach (Field x in y.Fields)
 {
 
-if (x.Name.Equals(e.KeyField))
+if (x.Name.Equals(y.KeyField))
 {
 
             this.Write("[side].[");
@@ -156,7 +156,7 @@ if (x.Name.Equals(e.KeyField))
 
 }
 
-if (!x.Name.Equals(e.KeyField))
+if (!x.Name.Equals(y.KeyField))
 {
 
             this.Write("[base].[");

@@ -291,11 +291,11 @@ if (y.SyncFilter != "" && y.SyncFilterIsComplicated){
         		this.Write(")-- OR ([side].[sync_row_is_tombstone] = 1 AND ([side].[update_scope_local_id" +
                         "] = @sync_scope_local_id OR [side].[update_scope_local_id] IS NULL))\r\n\r\nELSE\r\n\r\nS" +
                         "ELECT\r\n");
-foreach(Field cn in y.Fields){x = cn;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field cn in y.Fields){x = cn;if(x.Name.Equals(y.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
-}if(!x.Name.Equals(e.KeyField)){ 
+}if(!x.Name.Equals(y.KeyField)){ 
         		this.Write("[base].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");

@@ -254,26 +254,26 @@ namespace CalroRel.CodeGeneration.Templates.Database2
   
 		foreach(Field f in e.FieldsExceptKey)
 		{
-			if(!f.SqlTypeShort.Equals("NTEXT")){
+			bool ntext = f.SqlTypeShort.Equals("NTEXT");
 	
             
             #line default
             #line hidden
-            this.Write(" OR [");
+            this.Write(ntext ? " OR CAST([" : " OR [");
             
             #line 57 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
             
             #line default
             #line hidden
-            this.Write("] <> @");
+            this.Write(ntext ? "] AS NVARCHAR(MAX)) <> CAST(@" : "] <> @");
             
             #line 57 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
             
             #line default
             #line hidden
-            this.Write(" OR ([");
+            this.Write(ntext ? " AS NVARCHAR(MAX)) OR ([" : " OR ([");
             
             #line 57 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
@@ -304,7 +304,6 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write(" IS NULL) ");
             
             #line 57 "CRUD.tt"
- }
         }
 	
             
@@ -1226,7 +1225,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line default
             #line hidden
-            this.Write(" AND [");
+            this.Write(" AND ([");
             
             #line 188 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
@@ -1240,7 +1239,11 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line default
             #line hidden
-            this.Write("");
+            this.Write(" OR ([");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL AND @");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write(" IS NULL))");
             
             #line 188 "CRUD.tt"
  }
@@ -1251,29 +1254,36 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line 189 "CRUD.tt"
   foreach(Field f in x.TabularFieldsExceptKeys){
-			if(!f.SqlTypeShort.Equals("NTEXT")){ 
+			bool ntext = f.SqlTypeShort.Equals("NTEXT");
             
             #line default
             #line hidden
-            this.Write(" OR [");
+            this.Write(ntext ? " OR CAST([" : " OR [");
             
             #line 191 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
             
             #line default
             #line hidden
-            this.Write("] <> @");
+            this.Write(ntext ? "] AS NVARCHAR(MAX)) <> CAST(@" : "] <> @");
             
             #line 191 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
             
             #line default
             #line hidden
-            this.Write("");
+            this.Write(ntext ? " AS NVARCHAR(MAX)) OR ([" : " OR ([");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL AND NOT @");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write(" IS NULL) OR (NOT [");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL AND @");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write(" IS NULL) ");
             
             #line 191 "CRUD.tt"
   }
-			} 
             
             #line default
             #line hidden
@@ -1502,29 +1512,36 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line 217 "CRUD.tt"
   foreach(Field f in x.TabularFieldsExceptRefAndKey){
-			if(!f.SqlTypeShort.Equals("NTEXT")){ 
+			bool ntext = f.SqlTypeShort.Equals("NTEXT");
             
             #line default
             #line hidden
-            this.Write(" OR T.[");
+            this.Write(ntext ? " OR CAST(T.[" : " OR T.[");
             
             #line 219 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
             
             #line default
             #line hidden
-            this.Write("] <> D.[");
+            this.Write(ntext ? "] AS NVARCHAR(MAX)) <> CAST(D.[" : "] <> D.[");
             
             #line 219 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
             
             #line default
             #line hidden
-            this.Write("]");
+            this.Write(ntext ? "] AS NVARCHAR(MAX)) OR (T.[" : "] OR (T.[");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL AND NOT D.[");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL) OR (NOT T.[");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL AND D.[");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL)");
             
             #line 219 "CRUD.tt"
   }
-			} 
             
             #line default
             #line hidden
@@ -1844,7 +1861,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line default
             #line hidden
-            this.Write(" AND [");
+            this.Write(" AND ([");
             
             #line 246 "CRUD.tt"
             this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
@@ -1858,7 +1875,11 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line default
             #line hidden
-            this.Write("");
+            this.Write(" OR ([");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write("] IS NULL AND @");
+            this.Write(this.ToStringHelper.ToStringWithCulture(f.Name));
+            this.Write(" IS NULL))");
             
             #line 246 "CRUD.tt"
  }
