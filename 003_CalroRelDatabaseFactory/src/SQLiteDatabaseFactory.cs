@@ -26,9 +26,10 @@ namespace CalroRel.DatabaseFactory
 
                         if (!string.IsNullOrEmpty(commandText))
                         {
-                            SQLiteCommand cmd = new SQLiteCommand(commandText, conn, sqliteTransaction);
-
-                            cmd.ExecuteNonQuery();
+                            using (SQLiteCommand cmd = new SQLiteCommand(commandText, conn, sqliteTransaction))
+                            {
+                                cmd.ExecuteNonQuery();
+                            }
                         }
                     }
 
