@@ -16,8 +16,6 @@ namespace CalroRel.CodeGeneration.Templates.Database
    	    public virtual string TransformText()
 	    {
 		    
-Parameter f;
-Field x;
 
         		this.Write("\r\nCREATE TABLE [admin].SelectChangesLog(\r\n\tScopeId INT NOT NULL, \r\n\tTableName VARCHAR" +
                         "(250) NOT NULL, \r\n\tCreationDate DATETIME NOT NULL DEFAULT(GETDATE())\r\n)\r\nGO\r\nALTE" +
@@ -31,8 +29,7 @@ foreach (Entity e in config.Entities){
         		this.Write(this.ToStringHelper.ToStringWithCulture(e.Name ));
         		this.Write("_selectchanges]\r\n@sync_min_timestamp BigInt,\r\n@sync_scope_local_id Int,\r\n@sync" +
                         "_scope_restore_count Int,\r\n@sync_update_peer_key Int\r\n");
-foreach(Parameter ct in e.SyncFilterParameters){
-f = ct;
+foreach(Parameter f in e.SyncFilterParameters){
  
         		this.Write(",@");
         		this.Write(this.ToStringHelper.ToStringWithCulture(f.Name ));
@@ -46,7 +43,7 @@ f = ct;
         		this.Write(".");
         		this.Write(this.ToStringHelper.ToStringWithCulture(e.Name ));
         		this.Write("')\r\n\r\nIF @sync_min_timestamp = 0\r\n\r\nSELECT\r\n");
-foreach(Field cs in e.Fields){x = cs;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in e.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -99,7 +96,7 @@ if (e.SyncFilter != "" && e.SyncFilterIsComplicated){
         		this.Write(")-- OR ([side].[sync_row_is_tombstone] = 1 AND ([side].[update_scope_local_id" +
                         "] = @sync_scope_local_id OR [side].[update_scope_local_id] IS NULL))\r\n\r\nELSE\r\n\r\nS" +
                         "ELECT\r\n");
-foreach(Field cr in e.Fields){x = cr;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in e.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -155,7 +152,7 @@ if (e.SyncFilter != "" && e.SyncFilterIsComplicated){
                         "al_update_peer_timestamp] > @sync_min_timestamp)\r\n\r\n");
  if(e.SyncFilterIsComplicated) { 
         		this.Write("UNION\r\n\r\nSELECT\r\n");
-foreach(Field cq in e.Fields){x = cq;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in e.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -206,8 +203,7 @@ foreach(TabularSection y in e.TabularSections){
         		this.Write(this.ToStringHelper.ToStringWithCulture(y.Name ));
         		this.Write("_selectchanges]\r\n@sync_min_timestamp BigInt,\r\n@sync_scope_local_id Int,\r\n@sync" +
                         "_scope_restore_count Int,\r\n@sync_update_peer_key Int\r\n");
-foreach(Parameter cp in y.SyncFilterParameters){
-f = cp;
+foreach(Parameter f in y.SyncFilterParameters){
  
         		this.Write(",@");
         		this.Write(this.ToStringHelper.ToStringWithCulture(f.Name ));
@@ -216,7 +212,7 @@ f = cp;
         		this.Write(" "); 
 } 
         		this.Write("AS\r\nIF @sync_min_timestamp = 0\r\n\r\nSELECT\r\n");
-foreach(Field co in y.Fields){x = co;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -291,7 +287,7 @@ if (y.SyncFilter != "" && y.SyncFilterIsComplicated){
         		this.Write(")-- OR ([side].[sync_row_is_tombstone] = 1 AND ([side].[update_scope_local_id" +
                         "] = @sync_scope_local_id OR [side].[update_scope_local_id] IS NULL))\r\n\r\nELSE\r\n\r\nS" +
                         "ELECT\r\n");
-foreach(Field cn in y.Fields){x = cn;if(x.Name.Equals(y.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(y.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -369,7 +365,7 @@ if (y.SyncFilter != "" && y.SyncFilterIsComplicated){
                         "al_update_peer_timestamp] > @sync_min_timestamp)\r\n\r\n");
  if (y.SyncFilterPatched != "" && e.SyncFilterIsComplicated){ 
         		this.Write("/*\r\nUNION\r\n\r\nSELECT\r\n");
-foreach(Field cm in y.Fields){x = cm;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -422,7 +418,7 @@ foreach(Field cm in y.Fields){x = cm;if(x.Name.Equals(e.KeyField)){
         		this.Write("\r\n");
  if (y.SyncFilterPatched != "" && y.SyncFilterIsComplicated && e.SyncFilterIsComplicated){ 
         		this.Write("UNION\r\n\r\nSELECT\r\n");
-foreach(Field cl in y.Fields){x = cl;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -483,7 +479,7 @@ foreach(Field cl in y.Fields){x = cl;if(x.Name.Equals(e.KeyField)){
                         "AND [side].[scope_update_peer_key] <> @sync_update_peer_key))\r\nAND ([side].[updat" +
                         "e_scope_local_id] <> @sync_scope_local_id OR [side].[update_scope_local_id] IS NUL" +
                         "L)\r\n\r\nUNION\r\n\r\nSELECT\r\n");
-foreach(Field ck in y.Fields){x = ck;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -548,7 +544,7 @@ foreach(Field ck in y.Fields){x = ck;if(x.Name.Equals(e.KeyField)){
         		this.Write("\r\n");
  if (y.SyncFilterPatched != "" && y.SyncFilterIsComplicated && !e.SyncFilterIsComplicated){ 
         		this.Write("UNION\r\n\r\nSELECT\r\n");
-foreach(Field cj in y.Fields){x = cj;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
@@ -603,7 +599,7 @@ foreach(Field cj in y.Fields){x = cj;if(x.Name.Equals(e.KeyField)){
         		this.Write("\r\n");
  if (y.SyncFilterPatched != "" && !y.SyncFilterIsComplicated && e.SyncFilterIsComplicated){ 
         		this.Write("UNION\r\n\r\nSELECT\r\n");
-foreach(Field bs in y.Fields){x = bs;if(x.Name.Equals(e.KeyField)){ 
+foreach(Field x in y.Fields){if(x.Name.Equals(e.KeyField)){ 
         		this.Write("[side].[");
         		this.Write(this.ToStringHelper.ToStringWithCulture(x.Name ));
         		this.Write("],");
