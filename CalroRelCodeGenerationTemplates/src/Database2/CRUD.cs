@@ -1912,7 +1912,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             
             #line 257 "CRUD.tt"
 
-	int intColumns=0;
+	int index=0;
 	foreach(Entity e in config.Entities)
 	{
 	
@@ -2135,7 +2135,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t");
             
             #line 297 "CRUD.tt"
- intColumns=0; 
+ index=0; 
             
             #line default
             #line hidden
@@ -2149,7 +2149,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t");
             
             #line 299 "CRUD.tt"
- intColumns++; 
+ index++; 
             
             #line default
             #line hidden
@@ -2163,7 +2163,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("!");
             
             #line 300 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2177,7 +2177,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t");
             
             #line 302 "CRUD.tt"
- intColumns=0; 
+ index=0; 
             
             #line default
             #line hidden
@@ -2191,7 +2191,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t\t");
             
             #line 304 "CRUD.tt"
- intColumns++; 
+ index++; 
             
             #line default
             #line hidden
@@ -2205,7 +2205,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t\t,NULL AS [Row!");
             
             #line 305 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2283,7 +2283,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t");
             
             #line 315 "CRUD.tt"
- intColumns=0; 
+ index=0; 
             
             #line default
             #line hidden
@@ -2297,7 +2297,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t");
             
             #line 317 "CRUD.tt"
- intColumns++; 
+ index++; 
             
             #line default
             #line hidden
@@ -2311,7 +2311,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("!");
             
             #line 318 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2325,7 +2325,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t");
             
             #line 320 "CRUD.tt"
- intColumns=0; 
+ index=0; 
             
             #line default
             #line hidden
@@ -2339,7 +2339,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t\t");
             
             #line 322 "CRUD.tt"
- intColumns++; 
+ index++; 
             
             #line default
             #line hidden
@@ -2353,7 +2353,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t\t,NULL AS [Row!");
             
             #line 323 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2395,7 +2395,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("] H\r\n\tJOIN @Ids Ids ON Ids.Id = H.Id\r\n\r\n\t");
             
             #line 329 "CRUD.tt"
- intColumns=0; 
+ index=0; 
             
             #line default
             #line hidden
@@ -2409,14 +2409,14 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t");
             
             #line 331 "CRUD.tt"
- intColumns++; 
+ index++; 
             
             #line default
             #line hidden
             this.Write("\r\n\tUNION ALL\r\n\r\n\tSELECT\r\n\t");
             
             #line 337 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2458,21 +2458,21 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t");
             
             #line 340 "CRUD.tt"
- foreach(TabularSection x1 in e.TabularSections){
+ foreach(TabularSection other in e.TabularSections){
             
             #line default
             #line hidden
             this.Write("\t\t,NULL AS [");
             
             #line 341 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(x1.Name));
+            this.Write(this.ToStringHelper.ToStringWithCulture(other.Name));
             
             #line default
             #line hidden
             this.Write("!");
             
             #line 341 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2486,21 +2486,21 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t");
             
             #line 343 "CRUD.tt"
-  foreach(TabularSection x1 in e.TabularSections){
+  foreach(TabularSection other in e.TabularSections){
             
             #line default
             #line hidden
             this.Write("\t\t\t");
             
             #line 344 "CRUD.tt"
-  foreach(Field f in x1.Fields){
+  foreach(Field f in other.Fields){
             
             #line default
             #line hidden
             this.Write("\t\t\t,NULL AS [Row!");
             
             #line 344 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2528,14 +2528,14 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\tFROM @Ids Ids\r\n\r\n\tUNION ALL\r\n\r\n\tSELECT\r\n\t");
             
             #line 351 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
             this.Write("2 AS Tag, ");
             
             #line 351 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2577,21 +2577,21 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t");
             
             #line 354 "CRUD.tt"
- foreach(TabularSection x1 in e.TabularSections){
+ foreach(TabularSection other in e.TabularSections){
             
             #line default
             #line hidden
             this.Write("\t\t,NULL AS [");
             
             #line 355 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(x1.Name));
+            this.Write(this.ToStringHelper.ToStringWithCulture(other.Name));
             
             #line default
             #line hidden
             this.Write("!");
             
             #line 355 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2605,21 +2605,21 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t");
             
             #line 357 "CRUD.tt"
-  foreach(TabularSection x1 in e.TabularSections){
+  foreach(TabularSection other in e.TabularSections){
             
             #line default
             #line hidden
             this.Write("\t\t\t");
             
             #line 358 "CRUD.tt"
- foreach(Field f in x1.Fields){
+ foreach(Field f in other.Fields){
             
             #line default
             #line hidden
             this.Write("\t\t\t");
             
             #line 359 "CRUD.tt"
- if(x1.Equals(x)){
+ if(other.Equals(x)){
             
             #line default
             #line hidden
@@ -2633,7 +2633,7 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("] AS [Row!");
             
             #line 359 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
@@ -2654,14 +2654,14 @@ namespace CalroRel.CodeGeneration.Templates.Database2
             this.Write("\t\t\t");
             
             #line 360 "CRUD.tt"
- if(!x1.Equals(x)){
+ if(!other.Equals(x)){
             
             #line default
             #line hidden
             this.Write(" ,NULL AS [Row!");
             
             #line 360 "CRUD.tt"
-            this.Write(this.ToStringHelper.ToStringWithCulture(intColumns));
+            this.Write(this.ToStringHelper.ToStringWithCulture(index));
             
             #line default
             #line hidden
