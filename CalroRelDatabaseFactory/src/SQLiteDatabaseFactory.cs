@@ -22,11 +22,9 @@ namespace CalroRel.DatabaseFactory
 
                     foreach (var command in commands)
                     {
-                        string commandText = command;
-
-                        if (!string.IsNullOrEmpty(commandText))
+                        if (!string.IsNullOrEmpty(command))
                         {
-                            using (SQLiteCommand cmd = new SQLiteCommand(commandText, conn, sqliteTransaction))
+                            using (SQLiteCommand cmd = new SQLiteCommand(command, conn, sqliteTransaction))
                             {
                                 cmd.ExecuteNonQuery();
                             }
