@@ -21,7 +21,7 @@ namespace CustomSync.Utils
                 _enable = false;
             }
 
-            if (_enable == true)
+            if (_enable)
             {
                 _syncLog = new CalroRel.CodeGeneration.Templates.Database.SyncLog.SyncLog(CurrentScope);
             }
@@ -60,7 +60,7 @@ namespace CustomSync.Utils
                             
         private static Task<bool> RunAsync(Action action)
         {
-            if (_enable != true)
+            if (!_enable)
             {
                 return Task.FromResult(false);
             }
