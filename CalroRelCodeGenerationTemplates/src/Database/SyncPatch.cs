@@ -1,5 +1,3 @@
-using System;
-
 namespace CalroRel.CodeGeneration.Templates.Database
 {
     using System;

@@ -1,6 +1,5 @@
 using System;
 using System.CodeDom.Compiler;
-using CalroRel.CodeGeneration;
 
 namespace CalroRel.CodeGeneration.Templates.Database
 {
